@@ -14,8 +14,8 @@ internal static class AssemblyLoader
 
     static AssemblyLoader()
     {
-		assemblyNames.Add("taglib-sharp", "costura.taglib-sharp.dll.zip");
-		symbolNames.Add("taglib-sharp", "costura.taglib-sharp.pdb.zip");
+		assemblyNames.Add("taglibsharp", "costura.taglibsharp.dll.zip");
+		symbolNames.Add("taglibsharp", "costura.taglibsharp.pdb.zip");
     }
 
 

@@ -37,7 +37,7 @@ internal static class AssemblyLoader
         {
             var assemblyName = assembly.GetName();
 
-            if(assemblyName.Name == name.Name && assemblyName.CultureInfo.Name == name.CultureInfo.Name) {
+            if(assemblyName.Name == name.Name && (assemblyName.CultureInfo?.Name ?? "") == (name.CultureInfo?.Name ?? "")) {
 	            return assembly;
             }
         }

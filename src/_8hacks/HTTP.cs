@@ -25,6 +25,7 @@ namespace _8hacks
                     Response = (HttpWebResponse)e.Response;
                 else
                 {
+                    if (e.Response != null) e.Response.Close();
                     if (Tries < 3)
                         return Get(URL, Tries + 1);
                     else
@@ -39,6 +40,8 @@ namespace _8hacks
             try { Source = Reader.ReadToEnd(); }
             catch
             {
+                Reader.Close();
+                Response.Close();
                 if (Tries < 3)
                     return Get(URL, Tries + 1);
                 else
@@ -59,18 +62,22 @@ namespace _8hacks
             r.ContentType = "application/x-www-form-urlencoded";
             r.ContentLength = b.Length;
             Stream oStream = r.GetRequestStream();
-            oStream.Write(b, 0, b.Length);
-            oStream.Close();
+            try { oStream.Write(b, 0, b.Length); }
+            finally { oStream.Close(); }
 
             System.Net.WebResponse response = null;
             try { response = r.GetResponse(); }
-            catch { return ""; }
+            catch (Exception e) { (e as WebException)?.Response?.Close(); return ""; }
             oStream = response.GetResponseStream();
             StreamReader reader = new StreamReader(oStream, System.Text.Encoding.GetEncoding(1255));
-            string str = reader.ReadToEnd();
-            reader.Close();
-            response.Close();
-            oStream.Close();
+            string str;
+            try { str = reader.ReadToEnd(); }
+            finally
+            {
+                reader.Close();
+                response.Close();
+                oStream.Close();
+            }
             return str;
         }
     }

@@ -70,8 +70,7 @@ internal static class AssemblyLoader
 
             if (asmName.Name == requestedAssemblyName.Name && asmName.Version != requestedAssemblyName.Version)
             {
-                var asm2 = Assembly.Load(asmName);
-                return asm2;
+                return Assembly.Load(asmName);
 
             }
         }

@@ -22,7 +22,7 @@ namespace _8hacks
             catch (System.Net.WebException e)
             {
                 if(e.Message.Contains("403"))
-                    Response = (HttpWebResponse)e.Response;
+                    Response = e.Response;
                 else
                 {
                     if (e.Response != null) e.Response.Close();
